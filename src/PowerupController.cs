@@ -193,7 +193,7 @@ public class PowerupController : MonoBehaviour
                 Block block = runnerController.runnerBlock;
                 // The shield ends only on a flat block with at least 7.5 units left, so it cannot
                 // end in the middle of an obstacle; it may last longer than its time.
-                if (block.type == Block.TYPE.FLAT
+                if (block.type == BlockType.road
                     && block.startLength + block.length - runnerController.runnerMapLength >= 7.5f)
                 {
                     isInvincibleOn = false;
@@ -207,7 +207,7 @@ public class PowerupController : MonoBehaviour
     {
         // Only flat blocks of length 15 or more get a pickup, placed 7.5 units in (the middle of a
         // 15-unit block).
-        if (block.type != Block.TYPE.FLAT || block.length < 15)
+        if (block.type != BlockType.road || block.length < 15)
         {
             return;
         }

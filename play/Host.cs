@@ -1,0 +1,102 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// Takes the typed commands: frames, key, swipe, tilt, click and show.
+/// </summary>
+public static class Host {
+    public static void start() {
+        Scenes.register();
+        SceneManager.LoadScene(Constants.Scene_Main);
+    }
+
+    public static void frames(int count) {
+        for (int i = 0; i < count; i++) {
+            Engine.frame();
+        }
+    }
+
+    /// <summary>
+    /// Runs one command line and returns what it prints.
+    /// </summary>
+    public static string execute(string line) {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) {
+            return "";
+        }
+        switch (words[0]) {
+            case "frames" when words.Length == 2:
+                frames(int.Parse(words[1]));
+                return "";
+            case "key" when words.Length >= 2:
+                int count = words.Length > 2 ? int.Parse(words[2]) : 1;
+                Input.hold(Enum.Parse<KeyCode>(words[1]), count);
+                frames(count);
+                return "";
+            case "swipe" when words.Length == 3:
+                Input.swipe(new Vector2(number(words[1]), number(words[2])));
+                frames(3);
+                return "";
+            case "tilt" when words.Length == 2:
+                Input.acceleration = new Vector3(number(words[1]), 0, 0);
+                return "";
+            case "click" when words.Length == 2:
+                click(words[1]);
+                return "";
+            case "show":
+                return show();
+        }
+        return "commands: frames N | key NAME [N] | swipe DX DY | tilt X | click NAME | show\n";
+    }
+
+    /// <summary>
+    /// Presses the UI button that sends name to its onButtonClick.
+    /// </summary>
+    public static void click(string name) {
+        if (name == "Sound-on" || name == "Sound-off") {
+            Camera.main.GetComponent<SoundController>().onButtonClick(name);
+        } else if (Camera.main.GetComponent<MainMenu>() != null) {
+            Camera.main.GetComponent<MainMenu>().onButtonClick(name);
+        } else {
+            GameObject.FindGameObjectWithTag("inGameUI").GetComponent<InGameUI>().onButtonClick(name);
+        }
+    }
+
+    public static string show() {
+        StringBuilder screen = new StringBuilder("scene " + SceneManager.current + "\n");
+        foreach (GameObject panel in Scenes.panels.Where(p => p.activeInHierarchy)) {
+            screen.Append("[" + panel.name + "]\n");
+            foreach (GameObject child in Engine.sceneObjects.Where(o => o.transform.parent == panel.transform && o.activeSelf)) {
+                Text text = child.GetComponent<Text>();
+                screen.Append("  " + child.name + (text != null ? ": " + text.text : "") + "\n");
+            }
+        }
+        SoundController sound = Camera.main.GetComponent<SoundController>();
+        if (sound.soundOn != null) {
+            screen.Append("toggle: " + (sound.soundOn.activeSelf ? sound.soundOn.name : sound.soundOff.name) + "\n");
+        }
+        string[] playing = Camera.main.gameObject.GetComponents<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).ToArray();
+        screen.Append("sound: " + (playing.Length > 0 ? string.Join(", ", playing) : "none") + "\n");
+        GameObject runner = GameObject.FindGameObjectWithTag(Constants.Runner_tag);
+        if (runner != null) {
+            RunnerController r = runner.GetComponent<RunnerController>();
+            PowerupController p = runner.GetComponent<PowerupController>();
+            Block block = r.runnerBlock;
+            screen.Append(string.Format(CultureInfo.InvariantCulture,
+                "runner: game {0}, runner {1}, heading {2}, position {3}, run {4:0.0} m, block {5}, coins {6}, magnet {7}, shield {8}\n",
+                r.gameStatus, r.runnerStatus, r.runnerDirection, runner.transform.position, r.runnerMapLength,
+                block == null ? "none" : block.index + " " + block.type + " " + block.material, r.coinCount,
+                p.isMagnetOn ? "on" : "off", p.isInvincibleOn ? "on" : "off"));
+        }
+        return screen.ToString();
+    }
+
+    private static float number(string word) {
+        return float.Parse(word, CultureInfo.InvariantCulture);
+    }
+}
