@@ -1106,7 +1106,7 @@ public class RunnerController : MonoBehaviour
         {            
             if (runner.transform.position.y != stoneWoodY)
             {
-                float onLength = runnerMapLength - runnerBlock.startLength - 3f;
+                float onLength = Math.Max(0f, runnerMapLength - runnerBlock.startLength - 3f);
                 float newY = 0f;
                 if (onLength <= 9)
                 {

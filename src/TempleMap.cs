@@ -241,8 +241,8 @@ public class TempleMap: MonoBehaviour {
         {
             this.generateWood();
         }
-        // The threshold is drawn only while it is zero. Temple runs get 700 to 899 units; wood and
-        // stone get 300 to 499.
+        // The threshold is drawn only while it is zero, and again after each change. Temple runs
+        // get 700 to 899 units; wood and stone get 300 to 499.
         if (this.materialChangeLength == 0)
         {
             if (this.currentMaterial == BlockMaterial.temple)
@@ -285,6 +285,7 @@ public class TempleMap: MonoBehaviour {
                 this.currentMaterial = BlockMaterial.temple;
             }
             this.materialLength = 0;
+            this.materialChangeLength = 0;
             this.currentType = BlockType.road;
         }
     }
