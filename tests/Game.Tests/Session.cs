@@ -9,6 +9,7 @@ public static class Session {
     public static void start(params string[] prefs) {
         Prefs.fresh(prefs);
         Input.acceleration = Vector3.zero;
+        Pilot.pickups = false;
         Host.start();
     }
 
@@ -27,6 +28,37 @@ public static class Session {
             Engine.frame();
         }
         Assert.True(condition(), "not reached in " + max + " frames");
+    }
+
+    public static Block block { get { return runner.runnerBlock; } }
+    public static Block next { get { return map.blocks.TryGetValue(block.index + 1, out Block b) ? b : null; } }
+    public static float blockLeft { get { return block.startLength + block.length - runner.runnerMapLength; } }
+
+    /// <summary>
+    /// How far the runner stands to the right of its block's middle.
+    /// </summary>
+    public static float lateral {
+        get {
+            Vector3 side = Helper.directionToTilt(runner.runnerDirection);
+            Vector3 offset = runnerObject.transform.position - block.origin;
+            return offset.x * side.x + offset.z * side.z;
+        }
+    }
+
+    /// <summary>
+    /// Running in the middle of a road with room left, and no turn block next.
+    /// </summary>
+    public static bool onRoad(float room) {
+        return runner.gameStatus == GameStatus.running && runner.runnerStatus == RunnerStatus.run && block.type == BlockType.road
+            && blockLeft >= room && next != null && !Helper.isTurnBlock(next.type) && Mathf.Abs(lateral) < 0.1f;
+    }
+
+    /// <summary>
+    /// Lets the pilot play until the condition holds.
+    /// </summary>
+    public static void pilot(Func<bool> condition, int max = 60000) {
+        until(condition, max, Pilot.step);
+        Input.acceleration = Vector3.zero;
     }
 
     /// <summary>
