@@ -9,8 +9,14 @@ using Xunit;
 /// Points PlayerPrefs at a new file holding the given key=value lines.
 /// </summary>
 public static class Prefs {
+    private static readonly string folder = Directory.CreateTempSubdirectory("game-tests-").FullName;
+
+    static Prefs() {
+        AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(folder, true);
+    }
+
     public static void fresh(params string[] lines) {
-        string path = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt");
+        string path = Path.Combine(folder, Guid.NewGuid() + ".txt");
         File.WriteAllLines(path, lines);
         Environment.SetEnvironmentVariable("PLAYERPREFS", path);
     }
