@@ -20,8 +20,8 @@ public static class Pilot {
             return;
         }
         float into = r.runnerMapLength - block.startLength;
-        Block next = Session.map.blocks.ContainsKey(block.index + 1) ? Session.map.blocks[block.index + 1] : null;
-        Block lean = next != null && block.startLength + block.length - r.runnerMapLength < 3f ? next : block;
+        Block next = Session.next;
+        Block lean = next != null && Session.blockLeft < 3f ? next : block;
         float tilt = 0;
         if (lean.type == BlockType.leftEdge || lean.type == BlockType.rightWoodFoot) {
             tilt = -1;
