@@ -71,9 +71,11 @@ public static class Host {
         StringBuilder screen = new StringBuilder("scene " + SceneManager.current + "\n");
         foreach (GameObject panel in Scenes.panels.Where(p => p.activeInHierarchy)) {
             screen.Append("[" + panel.name + "]\n");
-            foreach (GameObject child in Engine.sceneObjects.Where(o => o.transform.parent == panel.transform && o.activeSelf)) {
+            foreach (Transform child in panel.transform) {
                 Text text = child.GetComponent<Text>();
-                screen.Append("  " + child.name + (text != null ? ": " + text.text : "") + "\n");
+                if (child.gameObject.activeSelf) {
+                    screen.Append("  " + child.gameObject.name + (text != null ? ": " + text.text : "") + "\n");
+                }
             }
         }
         SoundController sound = Camera.main.GetComponent<SoundController>();

@@ -76,6 +76,7 @@ namespace UnityEngine {
                     destroy(child.gameObject);
                 }
                 gameObject.components.ForEach(c => c.destroyed = true);
+                gameObject.transform.parent?.children.Remove(gameObject.transform);
                 objects.Remove(gameObject);
             }
             if (!ReferenceEquals(obj, null)) {

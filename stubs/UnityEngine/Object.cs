@@ -1,4 +1,5 @@
 // A plain stand-in of the Unity engine: objects, components and transforms.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -131,7 +132,7 @@ namespace UnityEngine {
     /// <summary>
     /// Local position and rotation under a parent; the parent's scale is not applied.
     /// </summary>
-    public class Transform : Component {
+    public class Transform : Component, IEnumerable {
         private Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
@@ -162,6 +163,11 @@ namespace UnityEngine {
         }
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
+
+        /// <summary>
+        /// The children, in the order they were given this parent.
+        /// </summary>
+        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         public void Rotate(Vector3 eulers) {
             localRotation = localRotation * Quaternion.Euler(eulers);
