@@ -30,24 +30,23 @@ public static class Host {
             return "";
         }
         switch (words[0]) {
-            case "frames" when words.Length == 2:
-                frames(int.Parse(words[1]));
+            case "frames" when words.Length == 2 && int.TryParse(words[1], out int frameCount):
+                frames(frameCount);
                 return "";
-            case "key" when words.Length >= 2:
-                int count = words.Length > 2 ? int.Parse(words[2]) : 1;
-                Input.hold(Enum.Parse<KeyCode>(words[1]), count);
+            case "key" when words.Length <= 3 && Enum.TryParse(words[1], out KeyCode key) && Enum.IsDefined(key)
+                    && int.TryParse(words.Length > 2 ? words[2] : "1", out int count):
+                Input.hold(key, count);
                 frames(count);
                 return "";
-            case "swipe" when words.Length == 3:
-                Input.swipe(new Vector2(number(words[1]), number(words[2])));
+            case "swipe" when words.Length == 3 && number(words[1], out float dx) && number(words[2], out float dy):
+                Input.swipe(new Vector2(dx, dy));
                 frames(3);
                 return "";
-            case "tilt" when words.Length == 2:
-                Input.acceleration = new Vector3(number(words[1]), 0, 0);
+            case "tilt" when words.Length == 2 && number(words[1], out float x):
+                Input.acceleration = new Vector3(x, 0, 0);
                 return "";
             case "click" when words.Length == 2:
-                click(words[1]);
-                return "";
+                return click(words[1]);
             case "show":
                 return show();
         }
@@ -55,16 +54,25 @@ public static class Host {
     }
 
     /// <summary>
-    /// Presses the UI button that sends name to its onButtonClick.
+    /// Presses the UI button that sends name to its onButtonClick, only while it shows: the sound
+    /// toggle of that name that is active, or an active child of an open panel.
     /// </summary>
-    public static void click(string name) {
-        if (name == "Sound-on" || name == "Sound-off") {
-            Camera.main.GetComponent<SoundController>().onButtonClick(name);
+    public static string click(string name) {
+        SoundController sound = Camera.main.GetComponent<SoundController>();
+        bool toggle = name == "Sound-on" || name == "Sound-off";
+        GameObject button = toggle ? (name == "Sound-on" ? sound.soundOn : sound.soundOff)
+            : Scenes.panels.SelectMany(p => p.transform.Cast<Transform>()).Select(c => c.gameObject).FirstOrDefault(c => c.name == name && c.activeInHierarchy);
+        if (button == null || !button.activeInHierarchy) {
+            return "no button " + name + " shows\n";
+        }
+        if (toggle) {
+            sound.onButtonClick(name);
         } else if (Camera.main.GetComponent<MainMenu>() != null) {
             Camera.main.GetComponent<MainMenu>().onButtonClick(name);
         } else {
             GameObject.FindGameObjectWithTag("inGameUI").GetComponent<InGameUI>().onButtonClick(name);
         }
+        return "";
     }
 
     public static string show() {
@@ -98,7 +106,7 @@ public static class Host {
         return screen.ToString();
     }
 
-    private static float number(string word) {
-        return float.Parse(word, CultureInfo.InvariantCulture);
+    private static bool number(string word, out float value) {
+        return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
     }
 }

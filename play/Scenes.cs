@@ -40,6 +40,7 @@ public static class Scenes {
 
         menu.mainMenu = panel("mainMenu");
         menu.coinText = text(menu.mainMenu, "coins");
+        buttons(menu.mainMenu, "Play", "Store", "Stats", "runner-select");
         menu.store = panel("store");
         menu.storeTotalCoinText = text(menu.store, "coins");
         menu.storeMagnetTimeText = text(menu.store, "magnet-time");
@@ -52,7 +53,9 @@ public static class Scenes {
             menu.magnetLevels[i] = child(menu.store, "magnet-level-" + (i + 1)).AddComponent<Image>();
             menu.invincibleLevels[i] = child(menu.store, "shield-level-" + (i + 1)).AddComponent<Image>();
         }
+        buttons(menu.store, "magnet-upgrade", "shield-upgrade", "exit-store");
         menu.moreCoin = panel("moreCoin");
+        buttons(menu.moreCoin, "morecoin-ok");
         menu.statsMenu = panel("statsMenu");
         menu.statsMenu.SetActive(false);
         menu.statsCoin = text(menu.statsMenu, "coins");
@@ -61,7 +64,9 @@ public static class Scenes {
         menu.statsTotalDistance = text(menu.statsMenu, "total-distance");
         menu.statsTotalGames = text(menu.statsMenu, "total-games");
         menu.statsTotalCoins = text(menu.statsMenu, "total-coins");
+        buttons(menu.statsMenu, "exit-stats");
         menu.runnerMenu = panel("runnerMenu");
+        buttons(menu.runnerMenu, "runner-back");
         menu.runnerMenuSub = panel("runnerMenuSub");
         menu.runnerLeft = child(menu.runnerMenuSub, "runner-left");
         menu.runnerRight = child(menu.runnerMenuSub, "runner-right");
@@ -107,10 +112,13 @@ public static class Scenes {
         ui.inGame = panel("inGame");
         ui.coinText = text(ui.inGame, "coins");
         ui.meterText = text(ui.inGame, "meters");
+        buttons(ui.inGame, "Pause");
         ui.pauseMenu = panel("pauseMenu");
+        buttons(ui.pauseMenu, "Resume", "Restart", "Back");
         ui.overMenu = panel("overMenu");
         ui.overMeterText = text(ui.overMenu, "meters");
         ui.overCoinText = text(ui.overMenu, "coins");
+        buttons(ui.overMenu, "Restart", "Back");
         ui.resumeCountdown = panel("resumeCountdown");
         ui.countdownText = text(ui.resumeCountdown, "countdown");
     }
@@ -152,5 +160,14 @@ public static class Scenes {
 
     private static Text text(GameObject panel, string name) {
         return child(panel, name).AddComponent<Text>();
+    }
+
+    /// <summary>
+    /// The panel's buttons, each a child named after the string that it sends to onButtonClick.
+    /// </summary>
+    private static void buttons(GameObject panel, params string[] names) {
+        foreach (string name in names) {
+            child(panel, name);
+        }
     }
 }

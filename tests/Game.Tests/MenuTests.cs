@@ -122,6 +122,8 @@ public class MenuTests {
         Host.click("Play");
         Host.frames(10);
         Assert.DoesNotContain("runningBg", Host.show());
+        Session.until(() => Session.runner.gameStatus == GameStatus.running, 300);
+        Host.click("Pause");
         Host.click("Back");
         Host.frames(1);
         Host.click("Sound-off");
@@ -129,5 +131,29 @@ public class MenuTests {
         Assert.Contains("toggle: Sound-on\n", screen);
         Assert.Contains("mainBg", screen);
         Assert.Equal("true", PlayerPrefs.GetString("soundEnabled", ""));
+    }
+
+    [Fact]
+    public void aHiddenButtonChangesNothingUntilItShows() {
+        Session.startRun("coinCount=1000");
+        Session.until(() => Session.runner.gameStatus == GameStatus.over, 6000);
+        Assert.Equal("no button Resume shows\n", Host.execute("click Resume"));
+        Host.frames(300);
+        Assert.Equal(GameStatus.over, Session.runner.gameStatus);
+        Assert.Equal(1, PlayerPrefs.GetInt("totalGames", 0));
+
+        Host.click("Back");
+        Host.frames(150);
+        Host.click("runner-select");
+        for (int i = 0; i < 4; i++) {
+            Host.click("runner-right");
+        }
+        Host.frames(1);
+        Assert.Equal("no button runner-ok shows\n", Host.execute("click runner-ok"));
+        Assert.Equal(0, MainMenu.globalRunnerIndex);
+        Host.click("runner-buy");
+        Host.frames(1);
+        Assert.Equal("", Host.execute("click runner-ok"));
+        Assert.Equal(4, MainMenu.globalRunnerIndex);
     }
 }

@@ -182,10 +182,12 @@ public class RunTests {
         Host.frames(2);
         Assert.NotEqual(at, Session.runnerObject.transform.position);
 
+        Host.click("Pause");
         Host.click("Restart");
         Assert.Equal(GameStatus.ready, r.gameStatus);
         Session.until(() => r.gameStatus == GameStatus.running, 300);
         Assert.Equal(0, r.runnerBlock.index);
+        Host.click("Pause");
         Host.click("Back");
         Host.frames(150);
         Assert.Contains("scene Main\n[mainMenu]", Host.show());
