@@ -54,18 +54,17 @@ public static class Host {
     }
 
     /// <summary>
-    /// Presses the UI button that sends name to its onButtonClick, only while it shows: the sound
-    /// toggle of that name that is active, or an active child of an open panel.
+    /// Presses the UI button that sends name to its onButtonClick, only while it shows: an active
+    /// child of an open panel, or the sound toggle of that name while it is active.
     /// </summary>
     public static string click(string name) {
         SoundController sound = Camera.main.GetComponent<SoundController>();
-        bool toggle = name == "Sound-on" || name == "Sound-off";
-        GameObject button = toggle ? (name == "Sound-on" ? sound.soundOn : sound.soundOff)
-            : Scenes.panels.SelectMany(p => p.transform.Cast<Transform>()).Select(c => c.gameObject).FirstOrDefault(c => c.name == name && c.activeInHierarchy);
-        if (button == null || !button.activeInHierarchy) {
+        bool shows = Scenes.panels.SelectMany(p => p.transform.Cast<Transform>()).Select(c => c.gameObject)
+            .Concat(new[] { sound.soundOn, sound.soundOff }).Any(b => b != null && b.name == name && b.activeInHierarchy);
+        if (!shows) {
             return "no button " + name + " shows\n";
         }
-        if (toggle) {
+        if (name == "Sound-on" || name == "Sound-off") {
             sound.onButtonClick(name);
         } else if (Camera.main.GetComponent<MainMenu>() != null) {
             Camera.main.GetComponent<MainMenu>().onButtonClick(name);
