@@ -137,6 +137,7 @@ public class PowerupController : MonoBehaviour
             && Vector3.Distance(gameObject.transform.position, magnet.transform.position) < 1.6)
         {
             magnet.SetActive(false);
+            magnetGenerated = false;
             isMagnetOn = true;
             magnetStartTime = Time.time;
             magnetParticle.Play();
@@ -147,10 +148,9 @@ public class PowerupController : MonoBehaviour
             && Vector3.Distance(gameObject.transform.position, invincible.transform.position) < 1.6)
         {
             invincible.SetActive(false);
+            invincibleGenerated = false;
             isInvincibleOn = true;
             invincibleStartTime = Time.time;
-            // The magnet flag stays true after pickup, so a touch in a later frame restarts the
-            // timer. The pickup stays until destroy() runs.
             forceField3Y3.isOn = true;
             blinkCount = 0;
         }
