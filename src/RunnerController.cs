@@ -281,13 +281,14 @@ public class RunnerController : MonoBehaviour
 
         if (powerupController.isInvincibleOn)
         {
+            float normalSpeed = runnerSpeed;
             runnerSpeed = runnerSpeedMax + 2;
 
             if (Time.time - powerupController.invincibleStartTime < powerupController.invincibleLastTime && 
                 Time.time - powerupController.invincibleStartTime > powerupController.invincibleLastTime - 1.2f)
             {
                 float t = 1 - (powerupController.invincibleStartTime + powerupController.invincibleLastTime - Time.time) / 1.2f;
-                runnerSpeed = runnerSpeedInit + (runnerSpeedMax - runnerSpeedInit) * t;
+                runnerSpeed = runnerSpeedMax + 2 + (normalSpeed - runnerSpeedMax - 2) * t;
             }
         }
 

@@ -118,10 +118,21 @@ public class RunTests {
         float length = r.runnerMapLength;
         ForceField3Y3 field = Session.runnerObject.GetComponent<ForceField3Y3>();
         bool blinked = false;
+        float last = length, speed = 22f;
+        int index = r.runnerBlock.index;
         Session.until(() => !Session.powerups.isInvincibleOn, 1000, () => {
             Assert.Equal(GameStatus.running, r.gameStatus);
             blinked |= !field.isOn && Time.time - start > 6.8f;
+            // in its last 1.2 s the shield slows the runner from top speed, never speeding up
+            if (Time.time > start && Time.time - start < 8f && r.runnerBlock.index == index) {
+                float now = (r.runnerMapLength - last) * 60f;
+                Assert.True(now <= speed + 0.01f, now + " after " + speed);
+                speed = now;
+            }
+            last = r.runnerMapLength;
+            index = r.runnerBlock.index;
         });
+        Assert.InRange(speed, 12f, 12.5f + r.runnerMapLength / 1000f);
         Assert.True(blinked);
         Assert.True(Time.time - start >= 8f);
         Assert.True(r.runnerMapLength - length > 8f * 21f);
