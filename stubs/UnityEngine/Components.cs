@@ -104,7 +104,7 @@ namespace UnityEngine {
 
     public enum PrimitiveType { Sphere }
 
-    public class AndroidJavaObject {
+    public class AndroidJavaObject : IDisposable {
         protected readonly string className;
 
         public AndroidJavaObject(string className, params object[] args) { this.className = className; }
@@ -112,6 +112,9 @@ namespace UnityEngine {
         public void Call(string methodName, params object[] args) {
             Debug.Log("AndroidJavaObject.Call " + className + " " + methodName);
         }
+
+        // holds no native reference to release
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject {
