@@ -123,7 +123,7 @@ public class RunTests {
         Session.until(() => !Session.powerups.isInvincibleOn, 1000, () => {
             Assert.Equal(GameStatus.running, r.gameStatus);
             blinked |= !field.isOn && Time.time - start > 6.8f;
-            // in its last 1.2 s the shield slows the runner from top speed, never speeding up
+            // through the shield's time the speed never rises: top speed, then slowing in its last 1.2 s
             if (Time.time > start && Time.time - start < 8f && r.runnerBlock.index == index) {
                 float now = (r.runnerMapLength - last) * 60f;
                 Assert.True(now <= speed + 0.01f, now + " after " + speed);
