@@ -165,9 +165,9 @@ public class TempleMap: MonoBehaviour {
 
     private void initTempleMap()
     {
-        GameObject gameObject = GameObject.FindGameObjectWithTag("runner");
-        this.runnerController = gameObject.GetComponent<RunnerController>();
-        this.powerupController = gameObject.GetComponent<PowerupController>();
+        GameObject runner = GameObject.FindGameObjectWithTag("runner");
+        this.runnerController = runner.GetComponent<RunnerController>();
+        this.powerupController = runner.GetComponent<PowerupController>();
         this.totalLength = 0;
         this.totalLengthLeft = 0;
         this.totalLengthRight = 0;
@@ -543,16 +543,16 @@ public class TempleMap: MonoBehaviour {
         BlockDirection direction = block.direction;
         BlockType type = block.type;
         BlockMaterial material = block.material;
-        Vector3 vector = Vector3.zero;
-        float num = 1.2f;
-        bool flag = false;
+        Vector3 sideOffset = Vector3.zero;
+        float sideShift = 1.2f;
+        bool placeCoins = false;
         if (material == BlockMaterial.stone || material == BlockMaterial.stoneBridge)
         {
             // NextDouble returns a value below 1.0, so this always passes and every stone or
             // bridge road block given here gets coins.
             if (type == BlockType.road && this.random.NextDouble() < 1.2999999523162842)
             {
-                flag = true;
+                placeCoins = true;
             }
         }
         if (material == BlockMaterial.temple || material == BlockMaterial.wood)
@@ -560,17 +560,17 @@ public class TempleMap: MonoBehaviour {
             // 40% of temple and wood roads get coins, and 60% of those shift the row to one side.
             if (type == BlockType.road && this.random.NextDouble() < 0.4000000059604645)
             {
-                flag = true;
+                placeCoins = true;
                 if (this.random.NextDouble() > 0.4000000059604645)
                 {
-                    vector = Helper.directionToTilt(direction);
+                    sideOffset = Helper.directionToTilt(direction);
                     if (this.random.NextDouble() < 0.5)
                     {
-                        vector *= num;
+                        sideOffset *= sideShift;
                     }
                     else
                     {
-                        vector *= -num;
+                        sideOffset *= -sideShift;
                     }
                 }
             }
@@ -578,32 +578,32 @@ public class TempleMap: MonoBehaviour {
             // positive one for rightEdge.
             if ((type == BlockType.leftEdge || type == BlockType.rightEdge) && this.random.NextDouble() < 0.5)
             {
-                flag = true;
-                vector = Helper.directionToTilt(direction);
+                placeCoins = true;
+                sideOffset = Helper.directionToTilt(direction);
                 if (type == BlockType.leftEdge)
                 {
-                    vector *= -num;
+                    sideOffset *= -sideShift;
                 }
                 else
                 {
-                    vector *= num;
+                    sideOffset *= sideShift;
                 }
             }
         }
-        if (flag)
+        if (placeCoins)
         {
             // Coins are a third of a cell apart, starting a third of a cell behind the origin.
-            Vector3 b = Helper.directionToOffset(direction) / 3f;
-            Vector3 vector2 = block.origin - Helper.directionToOffset(direction) / 3f;
+            Vector3 coinStep = Helper.directionToOffset(direction) / 3f;
+            Vector3 coinPosition = block.origin - Helper.directionToOffset(direction) / 3f;
             // Integer division gives 3 coins per 5-unit cell. A length of 15 gives 9 coins and a
             // length of 4 gives none.
-            int num2 = block.length / 5 * 3;
-            for (int i = 0; i < num2; i++)
+            int coinCount = block.length / 5 * 3;
+            for (int i = 0; i < coinCount; i++)
             {
-                GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.coin, vector2 + Vector3.up + vector, Helper.directionToRotate(direction));
-                gameObject.AddComponent<CoinController>();
-                block.coins.Add(gameObject);
-                vector2 += b;
+                GameObject coinObject = (GameObject)UnityEngine.Object.Instantiate(this.coin, coinPosition + Vector3.up + sideOffset, Helper.directionToRotate(direction));
+                coinObject.AddComponent<CoinController>();
+                block.coins.Add(coinObject);
+                coinPosition += coinStep;
             }
         }
     }
@@ -644,120 +644,120 @@ public class TempleMap: MonoBehaviour {
             if (this.random.NextDouble() < 0.8)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v = block.origin + position * (float)(2.5 + this.random.NextDouble());
-                v += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(1.5 + this.random.NextDouble());
-                this.randomDecoration(block, v);
+                Vector3 sidePosition = block.origin + position * (float)(2.5 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(1.5 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.6)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v2 = block.origin + position * (float)(4.0 + this.random.NextDouble());
-                v2 += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(2.5 + this.random.NextDouble());
-                this.randomDecoration(block, v2);
+                Vector3 sidePosition = block.origin + position * (float)(4.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(2.5 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.6)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v3 = block.origin + position * (float)(6.0 + this.random.NextDouble());
-                v3 += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(4.0 + this.random.NextDouble());
-                this.randomDecoration(block, v3);
+                Vector3 sidePosition = block.origin + position * (float)(6.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(4.0 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.8)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v4 = block.origin + position * (float)(9.0 + this.random.NextDouble());
-                v4 += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(3.0 + this.random.NextDouble());
-                this.randomDecoration(block, v4);
+                Vector3 sidePosition = block.origin + position * (float)(9.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnRight(direction)) * (float)(3.0 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.8)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v5 = block.origin + position * (float)(2.5 + this.random.NextDouble());
-                v5 += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(1.5 + this.random.NextDouble());
-                this.randomDecoration(block, v5);
+                Vector3 sidePosition = block.origin + position * (float)(2.5 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(1.5 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.6)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v6 = block.origin + position * (float)(4.0 + this.random.NextDouble());
-                v6 += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(2.5 + this.random.NextDouble());
-                this.randomDecoration(block, v6);
+                Vector3 sidePosition = block.origin + position * (float)(4.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(2.5 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.6)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v7 = block.origin + position * (float)(6.0 + this.random.NextDouble());
-                v7 += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(4.0 + this.random.NextDouble());
-                this.randomDecoration(block, v7);
+                Vector3 sidePosition = block.origin + position * (float)(6.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(4.0 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             if (this.random.NextDouble() < 0.8)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 v8 = block.origin + position * (float)(9.0 + this.random.NextDouble());
-                v8 += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(3.0 + this.random.NextDouble());
-                this.randomDecoration(block, v8);
+                Vector3 sidePosition = block.origin + position * (float)(9.0 + this.random.NextDouble());
+                sidePosition += Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(3.0 + this.random.NextDouble());
+                this.randomDecoration(block, sidePosition);
             }
             // The gate is placed at ground height 0 and 1.5 times larger, unlike the sunken random
             // scenery.
             if (this.random.NextDouble() < 0.5)
             {
                 position = Helper.directionToOffset(direction);
-                Vector3 position2 = block.origin + position * (float)(5.0 + this.random.NextDouble());
-                position2.y = 0f;
-                GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.ruin01_temleGate, position2, Helper.decoRotation(block.direction));
-                gameObject.transform.localScale = Vector3.one * 1.5f;
-                block.decos.Add(gameObject);
+                Vector3 gatePosition = block.origin + position * (float)(5.0 + this.random.NextDouble());
+                gatePosition.y = 0f;
+                GameObject gate = (GameObject)UnityEngine.Object.Instantiate(this.ruin01_temleGate, gatePosition, Helper.decoRotation(block.direction));
+                gate.transform.localScale = Vector3.one * 1.5f;
+                block.decos.Add(gate);
             }
         }
         else if (block.length >= 10)
         {
             // By default scenery is pulled back by a tenth of the length. For a 15-unit block that
             // is 1.5 offsets.
-            Vector3 a = -Helper.directionToOffset(direction) * (float)block.length / 10f;
+            Vector3 alongOffset = -Helper.directionToOffset(direction) * (float)block.length / 10f;
             // Right after a turn, scenery is pushed forward instead, so it lands along the new
             // heading. That is length/5 just after a turn and length/10 two blocks after.
             if (this.blocks.ContainsKey(block.index - 1) && Helper.isTurnBlock(this.blocks[block.index - 1].type))
             {
-                a = Helper.directionToOffset(direction) * (float)block.length / 5f;
+                alongOffset = Helper.directionToOffset(direction) * (float)block.length / 5f;
             }
             else if (this.blocks.ContainsKey(block.index - 2) && Helper.isTurnBlock(this.blocks[block.index - 2].type))
             {
-                a = Helper.directionToOffset(direction) * (float)block.length / 10f;
+                alongOffset = Helper.directionToOffset(direction) * (float)block.length / 10f;
             }
             if (this.random.NextDouble() < 0.8)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(2.0 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(2.0 + this.random.NextDouble()) + alongOffset;
                 // A random shift of up to one offset forward or back keeps pieces from lining up.
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
             if (this.random.NextDouble() < 0.4)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(3.5 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(3.5 + this.random.NextDouble()) + alongOffset;
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
             if (this.random.NextDouble() < 0.6)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(5.0 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnLeft(direction)) * (float)(5.0 + this.random.NextDouble()) + alongOffset;
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
             if (this.random.NextDouble() < 0.8)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(2.0 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(2.0 + this.random.NextDouble()) + alongOffset;
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
             if (this.random.NextDouble() < 0.4)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(3.5 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(3.5 + this.random.NextDouble()) + alongOffset;
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
             if (this.random.NextDouble() < 0.6)
             {
-                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(5.0 + this.random.NextDouble()) + a;
+                position = block.origin + Helper.directionToOffset(Helper.turnRight(direction)) * (float)(5.0 + this.random.NextDouble()) + alongOffset;
                 position += ((this.random.NextDouble() >= 0.5) ? (Helper.directionToOffset(direction) * (float)this.random.NextDouble() * -1f) : (Helper.directionToOffset(direction) * (float)this.random.NextDouble()));
                 this.randomDecoration(block, position);
             }
@@ -771,9 +771,9 @@ public class TempleMap: MonoBehaviour {
     private void randomDecoration(Block block, Vector3 position)
     {
         position.y = -5f;
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.allDecos[this.random.Next(0, this.allDecos.Length)], position, Helper.decoRotation(block.direction));
-        gameObject.transform.localScale = Vector3.one * (float)(1.0 + this.random.NextDouble());
-        block.decos.Add(gameObject);
+        GameObject deco = (GameObject)UnityEngine.Object.Instantiate(this.allDecos[this.random.Next(0, this.allDecos.Length)], position, Helper.decoRotation(block.direction));
+        deco.transform.localScale = Vector3.one * (float)(1.0 + this.random.NextDouble());
+        block.decos.Add(deco);
     }
 
     /// <summary>
@@ -784,44 +784,31 @@ public class TempleMap: MonoBehaviour {
     {
         if (this.runnerController.runnerBlock != null && this.runnerController.runnerBlock.index - this.startBlockIndex > 2)
         {
-            int num = this.startBlockIndex;
-            int num2 = this.runnerController.runnerBlock.index - 2;
-            for (int i = num; i < num2; i++)
+            int keepFrom = this.runnerController.runnerBlock.index - 2;
+            for (int i = this.startBlockIndex; i < keepFrom; i++)
             {
                 // Every index in the range must still be in blocks, or the lookup throws.
                 this.powerupController.destroy(this.blocks[i]);
-                using (List<GameObject>.Enumerator enumerator = this.blocks[i].cells.GetEnumerator())
+                foreach (GameObject cell in this.blocks[i].cells)
                 {
-                    while (enumerator.MoveNext())
+                    UnityEngine.Object.Destroy(cell);
+                }
+
+                foreach (GameObject coinObject in this.blocks[i].coins)
+                {
+                    // Coins and scenery may already be destroyed, and Unity's null check skips
+                    // those.
+                    if (coinObject != null)
                     {
-                        GameObject obj = enumerator.Current;
-                        UnityEngine.Object.Destroy(obj);
+                        UnityEngine.Object.Destroy(coinObject);
                     }
                 }
 
-                using (List<GameObject>.Enumerator enumerator2 = this.blocks[i].coins.GetEnumerator())
+                foreach (GameObject deco in this.blocks[i].decos)
                 {
-                    while (enumerator2.MoveNext())
+                    if (deco != null)
                     {
-                        GameObject gameObject = enumerator2.Current;
-                        // Coins and scenery may already be destroyed, and Unity's null check skips
-                        // those.
-                        if (gameObject != null)
-                        {
-                            UnityEngine.Object.Destroy(gameObject);
-                        }
-                    }
-                }
-
-                using (List<GameObject>.Enumerator enumerator3 = this.blocks[i].decos.GetEnumerator())
-                {
-                    while (enumerator3.MoveNext())
-                    {
-                        GameObject gameObject2 = enumerator3.Current;
-                        if (gameObject2 != null)
-                        {
-                            UnityEngine.Object.Destroy(gameObject2);
-                        }
+                        UnityEngine.Object.Destroy(deco);
                     }
                 }
                 this.blocks.Remove(i);
@@ -829,40 +816,28 @@ public class TempleMap: MonoBehaviour {
                 if (this.blocksLeft.ContainsKey(i))
                 {
                     this.powerupController.destroy(this.blocksLeft[i]);
-                    using (List<GameObject>.Enumerator enumerator4 = this.blocksLeft[i].cells.GetEnumerator())
+                    foreach (GameObject cell in this.blocksLeft[i].cells)
                     {
-                        while (enumerator4.MoveNext())
+                        UnityEngine.Object.Destroy(cell);
+                    }
+                    foreach (GameObject coinObject in this.blocksLeft[i].coins)
+                    {
+                        if (coinObject != null)
                         {
-                            GameObject obj2 = enumerator4.Current;
-                            UnityEngine.Object.Destroy(obj2);
+                            UnityEngine.Object.Destroy(coinObject);
                         }
                     }
-                    using (List<GameObject>.Enumerator enumerator5 = this.blocksLeft[i].coins.GetEnumerator())
+                    foreach (GameObject deco in this.blocksLeft[i].decos)
                     {
-                        while (enumerator5.MoveNext())
+                        if (deco != null)
                         {
-                            GameObject gameObject3 = enumerator5.Current;
-                            if (gameObject3 != null)
-                            {
-                                UnityEngine.Object.Destroy(gameObject3);
-                            }
-                        }
-                    }
-                    using (List<GameObject>.Enumerator enumerator6 = this.blocksLeft[i].decos.GetEnumerator())
-                    {
-                        while (enumerator6.MoveNext())
-                        {
-                            GameObject gameObject4 = enumerator6.Current;
-                            if (gameObject4 != null)
-                            {
-                                UnityEngine.Object.Destroy(gameObject4);
-                            }
+                            UnityEngine.Object.Destroy(deco);
                         }
                     }
                     this.blocksLeft.Remove(i);
                 }
             }
-            this.startBlockIndex = num2;
+            this.startBlockIndex = keepFrom;
         }
     }
 
@@ -883,16 +858,16 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.temple, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        int num = this.random.Next(1, 3);
-        for (int i = 0; i < num; i++)
+        int plainCells = this.random.Next(1, 3);
+        for (int i = 0; i < plainCells; i++)
         {
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
-        double num2 = this.random.NextDouble();
+        double r = this.random.NextDouble();
         GameObject model = this.road_temple;
-        if (num2 > 0.6)
+        if (r > 0.6)
         {
-            if (num2 < 0.8)
+            if (r < 0.8)
             {
                 model = this.road_templeMiddleDeco;
             }
@@ -926,14 +901,14 @@ public class TempleMap: MonoBehaviour {
     private Block generateTempleEdge(Vector3 position, BlockDirection direction)
     {
         Block block;
-        double num = this.random.NextDouble();
-        if (num < 0.5)
+        double r = this.random.NextDouble();
+        if (r < 0.5)
         {
             block = new Block(BlockMaterial.temple, BlockType.rightEdge, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.createCellOpposite(block, this.road_templeEdgeEnd, this.currentPosition, direction);
-            int num2 = this.random.Next(1, 5);
-            while (num2-- > 0)
+            int middleCells = this.random.Next(1, 5);
+            while (middleCells-- > 0)
             {
                 this.createCellOpposite(block, this.road_templeEdge, this.currentPosition, direction);
             }
@@ -944,8 +919,8 @@ public class TempleMap: MonoBehaviour {
             block = new Block(BlockMaterial.temple, BlockType.leftEdge, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.createCell(block, this.road_templeEdgeStart, this.currentPosition, direction);
-            int num3 = this.random.Next(1, 5);
-            while (num3-- > 0)
+            int middleCells = this.random.Next(1, 5);
+            while (middleCells-- > 0)
             {
                 this.createCell(block, this.road_templeEdge, this.currentPosition, direction);
             }
@@ -961,33 +936,33 @@ public class TempleMap: MonoBehaviour {
     private Block generateTempleFoot(Vector3 position, BlockDirection direction)
     {
         Block block;
-        double num = this.random.NextDouble();
-        if (num < 0.3)
+        double r = this.random.NextDouble();
+        if (r < 0.3)
         {
             block = new Block(BlockMaterial.temple, BlockType.stoneFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
-            GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.trap_templeBlock, this.currentPosition, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject);
+            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_templeBlock, this.currentPosition, Helper.directionToRotate(direction));
+            block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
-        else if (num < 0.5)
+        else if (r < 0.5)
         {
             block = new Block(BlockMaterial.temple, BlockType.leftWoodFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             // The half trap shifts half an offset toward its side and, on the left, faces
             // backwards to mirror the right one.
-            Vector3 position2 = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f;
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + position2, Helper.directionToRotate(Helper.oppositeDirection(direction)));
-            block.cells.Add(gameObject2);
+            Vector3 halfOffset = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f;
+            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+            block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
-        else if (num < 0.7)
+        else if (r < 0.7)
         {
             block = new Block(BlockMaterial.temple, BlockType.rightWoodFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
-            Vector3 position3 = Helper.directionToOffset(Helper.turnRight(direction)) / 2f;
-            GameObject gameObject3 = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + position3, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject3);
+            Vector3 halfOffset = Helper.directionToOffset(Helper.turnRight(direction)) / 2f;
+            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(direction));
+            block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
         else
@@ -995,16 +970,16 @@ public class TempleMap: MonoBehaviour {
             block = new Block(BlockMaterial.temple, BlockType.woodFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             // A full foot sits a fifth of an offset forward, or a sixth back when reversed.
-            Vector3 a = Helper.directionToOffset(direction) / 5f;
+            Vector3 footOffset = Helper.directionToOffset(direction) / 5f;
             if (this.random.NextDouble() < 0.5)
             {
-                GameObject gameObject4 = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition + a, Helper.directionToRotate(direction));
-                block.cells.Add(gameObject4);
+                GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition + footOffset, Helper.directionToRotate(direction));
+                block.cells.Add(trap);
             }
             else
             {
-                GameObject gameObject5 = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition - a / 1.2f, Helper.directionToRotate(Helper.oppositeDirection(direction)));
-                block.cells.Add(gameObject5);
+                GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition - footOffset / 1.2f, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+                block.cells.Add(trap);
             }
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
@@ -1015,8 +990,8 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.temple, BlockType.head, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodHead, this.currentPosition, Helper.directionToRotate(Helper.oppositeDirection(direction)));
-        block.cells.Add(gameObject);
+        GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodHead, this.currentPosition, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+        block.cells.Add(trap);
         this.createCell(block, this.road_temple, this.currentPosition, direction);
         return block;
     }
@@ -1027,9 +1002,9 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         // The cutter is sunk half a unit and spun by CutterRotate. It uses the matching cutter
         // road piece.
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.trap_cutterV, this.currentPosition + new Vector3 (0f, -0.5f, 0f), Helper.directionToRotate(direction));
-        gameObject.AddComponent<CutterRotate>();
-        block.cells.Add(gameObject);
+        GameObject cutter = (GameObject)UnityEngine.Object.Instantiate(this.trap_cutterV, this.currentPosition + new Vector3 (0f, -0.5f, 0f), Helper.directionToRotate(direction));
+        cutter.AddComponent<CutterRotate>();
+        block.cells.Add(cutter);
         this.createCell(block, this.road_templeCutter, this.currentPosition, direction);
         return block;
     }
@@ -1041,15 +1016,15 @@ public class TempleMap: MonoBehaviour {
     private Block generateTempleTurn(Vector3 position, BlockDirection direction)
     {
         Block block;
-        double num = this.random.NextDouble();
-        if (num < 0.33)
+        double r = this.random.NextDouble();
+        if (r < 0.33)
         {
             block = new Block(BlockMaterial.temple, BlockType.left, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.left;
             this.createCell(block, this.road_templeLeft, this.currentPosition, direction);
         }
-        else if (num < 0.66)
+        else if (r < 0.66)
         {
             block = new Block(BlockMaterial.temple, BlockType.right, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
@@ -1066,19 +1041,19 @@ public class TempleMap: MonoBehaviour {
             this.currentType = BlockType.T;
             // The T cell is instantiated directly instead of through createCell, so the cursor is
             // not advanced; the length is added by hand below.
-            GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.road_templeT, this.currentPosition, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject);
+            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_templeT, this.currentPosition, Helper.directionToRotate(direction));
+            block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
             block.length += 5;
             // Save the index counter and track length after the T so the right branch can restart
             // from the same values as the left one.
-            int num2 = Block.currentIndex;
-            int num3 = this.totalLength;
+            int branchIndex = Block.currentIndex;
+            int branchLength = this.totalLength;
             // Each branch begins one offset to the side of the T centre.
-            Vector3 vector = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
-            Vector3 vector2 = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
-            this.currentPosition = vector;
+            Vector3 leftStart = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
+            Vector3 rightStart = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
+            this.currentPosition = leftStart;
             // Set to road so the branch road is generated as road. This only matters for
             // generateTempleStraightTrap, which reads currentType.
             this.currentType = BlockType.road;
@@ -1099,11 +1074,11 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Remove(block.index);
             this.currentLeftPosition = this.currentPosition;
             this.totalLengthLeft = this.totalLength;
-            this.currentPosition = vector2;
+            this.currentPosition = rightStart;
             // Rewind the index counter so the right-branch blocks get the same indices as the left
             // ones. chooseAfterT and destroyBlocks depend on this pairing.
-            Block.currentIndex = num2;
-            this.totalLength = num3;
+            Block.currentIndex = branchIndex;
+            this.totalLength = branchLength;
             this.currentType = BlockType.road;
             block = this.generateTempleRoad(this.currentPosition, Helper.turnRight(direction));
             this.createDecoration(block);
@@ -1128,8 +1103,8 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.wood, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        int num = this.random.Next(2, 4);
-        for (int i = 0; i < num; i++)
+        int cellCount = this.random.Next(2, 4);
+        for (int i = 0; i < cellCount; i++)
         {
             this.createCell(block, this.road_wood, this.currentPosition, direction);
         }
@@ -1139,27 +1114,27 @@ public class TempleMap: MonoBehaviour {
     private Block generateWoodTurn(Vector3 position, BlockDirection direction)
     {
         Block block;
-        double num = this.random.NextDouble();
-        if (num < 0.33)
+        double r = this.random.NextDouble();
+        if (r < 0.33)
         {
             block = new Block(BlockMaterial.wood, BlockType.left, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.left;
             // The pile goes on the outer side of the turn, lowered 1 unit plus stoneWoodY to sit
             // below the wood deck.
-            Vector3 position2 = Helper.directionToOffset(Helper.turnRight(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
-            GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + position2, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject);
+            Vector3 pileOffset = Helper.directionToOffset(Helper.turnRight(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
+            GameObject pile = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
+            block.cells.Add(pile);
             this.createCell(block, this.road_woodTurnT, this.currentPosition, direction);
         }
-        else if (num < 0.66)
+        else if (r < 0.66)
         {
             block = new Block(BlockMaterial.wood, BlockType.right, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.right;
-            Vector3 position3 = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
-            GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + position3, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject2);
+            Vector3 pileOffset = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
+            GameObject pile = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
+            block.cells.Add(pile);
             this.createCell(block, this.road_woodTurnT, this.currentPosition, direction);
         }
         else
@@ -1170,16 +1145,16 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.T;
             // The T piece is placed directly, so it needs the wood height offset added by hand.
-            GameObject gameObject3 = (GameObject)UnityEngine.Object.Instantiate(this.road_woodTurnT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject3);
+            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_woodTurnT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
+            block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
             block.length += 5;
-            int num2 = Block.currentIndex;
-            int num3 = this.totalLength;
-            Vector3 vector = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
-            Vector3 vector2 = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
-            this.currentPosition = vector;
+            int branchIndex = Block.currentIndex;
+            int branchLength = this.totalLength;
+            Vector3 leftStart = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
+            Vector3 rightStart = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
+            this.currentPosition = leftStart;
             this.currentType = BlockType.road;
             block = this.generateWoodRoad(this.currentPosition, Helper.turnLeft(direction));
             this.createDecoration(block);
@@ -1195,10 +1170,10 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Remove(block.index);
             this.currentLeftPosition = this.currentPosition;
             this.totalLengthLeft = this.totalLength;
-            this.currentPosition = vector2;
+            this.currentPosition = rightStart;
             // Reset so the right branch reuses the left branch's indices.
-            Block.currentIndex = num2;
-            this.totalLength = num3;
+            Block.currentIndex = branchIndex;
+            this.totalLength = branchLength;
             this.currentType = BlockType.road;
             block = this.generateWoodRoad(this.currentPosition, Helper.turnRight(direction));
             this.createDecoration(block);
@@ -1229,9 +1204,9 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         this.createCellOpposite(block, this.road_wood, this.currentPosition, direction);
         // The box has a fixed 60-degree yaw whatever the heading, and sits 3.2 below the cursor.
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.trap_box, this.currentPosition - Vector3.up * 3.2f, Quaternion.Euler(0f, 60f, 0f));
-        gameObject.transform.localScale = Vector3.one * 2.5f;
-        block.cells.Add(gameObject);
+        GameObject box = (GameObject)UnityEngine.Object.Instantiate(this.trap_box, this.currentPosition - Vector3.up * 3.2f, Quaternion.Euler(0f, 60f, 0f));
+        box.transform.localScale = Vector3.one * 2.5f;
+        block.cells.Add(box);
         this.createCell(block, this.road_wood, this.currentPosition, direction);
         this.createCell(block, this.road_wood, this.currentPosition, direction);
         return block;
@@ -1245,8 +1220,8 @@ public class TempleMap: MonoBehaviour {
         Block block = new Block(BlockMaterial.stone, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
         this.createCell(block, this.road_stoneToBridge, this.currentPosition, direction);
-        int num = this.random.Next(0, 2);
-        for (int i = 0; i < num; i++)
+        int cellCount = this.random.Next(0, 2);
+        for (int i = 0; i < cellCount; i++)
         {
             this.createCell(block, this.road_stone, this.currentPosition, direction);
         }
@@ -1260,8 +1235,8 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.stone, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        int num = this.random.Next(1, 3);
-        for (int i = 0; i < num; i++)
+        int cellCount = this.random.Next(1, 3);
+        for (int i = 0; i < cellCount; i++)
         {
             this.createCell(block, this.road_stone, this.currentPosition, direction);
         }
@@ -1275,8 +1250,8 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.stone, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        int num = this.random.Next(0, 2);
-        for (int i = 0; i < num; i++)
+        int cellCount = this.random.Next(0, 2);
+        for (int i = 0; i < cellCount; i++)
         {
             this.createCell(block, this.road_stone, this.currentPosition, direction);
         }
@@ -1300,9 +1275,9 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         this.createCellOpposite(block, this.road_stone, this.currentPosition, direction);
         // The archway is sunk 6 units and scaled 4.5 so it spans the lowered stone road.
-        GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.trap_archway, this.currentPosition - Vector3.up * 6f, Helper.directionToRotate(block.direction));
-        gameObject.transform.localScale = new Vector3(4.5f, 4.5f, 4.5f);
-        block.cells.Add(gameObject);
+        GameObject archway = (GameObject)UnityEngine.Object.Instantiate(this.trap_archway, this.currentPosition - Vector3.up * 6f, Helper.directionToRotate(block.direction));
+        archway.transform.localScale = new Vector3(4.5f, 4.5f, 4.5f);
+        block.cells.Add(archway);
         this.createCell(block, this.road_stone, this.currentPosition, direction);
         this.createCell(block, this.road_stone, this.currentPosition, direction);
         return block;
@@ -1315,8 +1290,8 @@ public class TempleMap: MonoBehaviour {
     private Block generateStoneSubRaod()
     {
         this.generateStoneRoadStart(this.currentPosition, this.currentDirection);
-        int num = this.random.Next(0, 3);
-        for (int i = 0; i < num; i++)
+        int pairs = this.random.Next(0, 3);
+        for (int i = 0; i < pairs; i++)
         {
             if (this.random.NextDouble() < 0.5)
             {
@@ -1330,8 +1305,7 @@ public class TempleMap: MonoBehaviour {
             this.createCoins(block);
             this.createDecoration(block);
         }
-        Block block2 = this.generateStoneRoadEnd(this.currentPosition, this.currentDirection);
-        return block2;
+        return this.generateStoneRoadEnd(this.currentPosition, this.currentDirection);
     }
 
     /// <summary>
@@ -1354,8 +1328,8 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.stoneBridge, BlockType.road, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        int num = this.random.Next(2, 4);
-        for (int i = 0; i < num; i++)
+        int cellCount = this.random.Next(2, 4);
+        for (int i = 0; i < cellCount; i++)
         {
             this.createCell(block, this.road_bridge, this.currentPosition, direction);
         }
@@ -1365,15 +1339,15 @@ public class TempleMap: MonoBehaviour {
     private Block generateStoneBridgeTrun(Vector3 position, BlockDirection direction)
     {
         Block block;
-        double num = this.random.NextDouble();
-        if (num < 0.33)
+        double r = this.random.NextDouble();
+        if (r < 0.33)
         {
             block = new Block(BlockMaterial.stoneBridge, BlockType.left, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.left;
             this.createCell(block, this.road_bridgeLeft, this.currentPosition, direction);
         }
-        else if (num < 0.66)
+        else if (r < 0.66)
         {
             block = new Block(BlockMaterial.stoneBridge, BlockType.right, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
@@ -1386,16 +1360,16 @@ public class TempleMap: MonoBehaviour {
             block = new Block(BlockMaterial.stoneBridge, BlockType.T, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.T;
-            GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.road_bridgeT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
-            block.cells.Add(gameObject);
+            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_bridgeT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
+            block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
             block.length += 5;
-            int num2 = Block.currentIndex;
-            int num3 = this.totalLength;
-            Vector3 vector = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
-            Vector3 vector2 = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
-            this.currentPosition = vector;
+            int branchIndex = Block.currentIndex;
+            int branchLength = this.totalLength;
+            Vector3 leftStart = this.currentPosition + Helper.directionToOffset(Helper.turnLeft(direction));
+            Vector3 rightStart = this.currentPosition + Helper.directionToOffset(Helper.turnRight(direction));
+            this.currentPosition = leftStart;
             this.currentType = BlockType.road;
             block = this.generateStoneBridgeRoad(this.currentPosition, Helper.turnLeft(direction));
             this.createDecoration(block);
@@ -1411,10 +1385,10 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Remove(block.index);
             this.currentLeftPosition = this.currentPosition;
             this.totalLengthLeft = this.totalLength;
-            this.currentPosition = vector2;
+            this.currentPosition = rightStart;
             // Reset so the right branch reuses the left branch's indices.
-            Block.currentIndex = num2;
-            this.totalLength = num3;
+            Block.currentIndex = branchIndex;
+            this.totalLength = branchLength;
             this.currentType = BlockType.road;
             block = this.generateStoneBridgeRoad(this.currentPosition, Helper.turnRight(direction));
             this.createDecoration(block);
@@ -1501,33 +1475,33 @@ public class TempleMap: MonoBehaviour {
     {
         if (model != null)
         {
-            Vector3 vector = new Vector3(0f, 0f, 0f);
+            Vector3 heightOffset = new Vector3(0f, 0f, 0f);
             // Temple blocks sit at height 0. Only bridge-end and wood-start pieces inside a temple
             // block are lowered by stoneWoodY to meet the lower track.
             if (b.material == BlockMaterial.temple)
             {
                 if (model == this.road_bridgeEnd || model == this.road_woodStart)
                 {
-                    vector = new Vector3(0f, TempleMap.stoneWoodY, 0f);
+                    heightOffset = new Vector3(0f, TempleMap.stoneWoodY, 0f);
                 }
             }
             else if (b.material == BlockMaterial.stone || b.material == BlockMaterial.stoneBridge || b.material == BlockMaterial.wood)
             {
                 if (model != this.road_templeStart)
                 {
-                    vector = new Vector3(0f, TempleMap.stoneWoodY, 0f);
+                    heightOffset = new Vector3(0f, TempleMap.stoneWoodY, 0f);
                 }
             }
-            GameObject gameObject;
+            GameObject cell;
             if (rotate == 180)
             {
-                gameObject = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + vector, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+                cell = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
             }
             else
             {
-                gameObject = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + vector, Helper.directionToRotate(direction));
+                cell = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(direction));
             }
-            b.cells.Add(gameObject);
+            b.cells.Add(cell);
         }
         // Left and right blocks advance sideways and change the heading for everything generated
         // after them. T blocks never reach here for their own cell, so they do not move the
