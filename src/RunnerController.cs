@@ -108,7 +108,7 @@ public class RunnerController : MonoBehaviour
 
     private void initRunner()
     {
-		GameObject runnerPrefab = (GameObject)Instantiate(runners[MainMenu.globalRunnerIndex], Vector3.forward * -26f, Quaternion.Euler(Vector3.zero));
+		GameObject runnerPrefab = Instantiate(runners[MainMenu.globalRunnerIndex], Vector3.forward * -26f, Quaternion.Euler(Vector3.zero));
 		runnerPrefab.transform.parent = runner.transform;
         runnerAnimator = runnerPrefab.GetComponent<Animator>();
         runnerAnimator.speed = 2f;

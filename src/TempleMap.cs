@@ -600,7 +600,7 @@ public class TempleMap: MonoBehaviour {
             int coinCount = block.length / 5 * 3;
             for (int i = 0; i < coinCount; i++)
             {
-                GameObject coinObject = (GameObject)UnityEngine.Object.Instantiate(this.coin, coinPosition + Vector3.up + sideOffset, Helper.directionToRotate(direction));
+                GameObject coinObject = UnityEngine.Object.Instantiate(this.coin, coinPosition + Vector3.up + sideOffset, Helper.directionToRotate(direction));
                 coinObject.AddComponent<CoinController>();
                 block.coins.Add(coinObject);
                 coinPosition += coinStep;
@@ -704,7 +704,7 @@ public class TempleMap: MonoBehaviour {
                 position = Helper.directionToOffset(direction);
                 Vector3 gatePosition = block.origin + position * (float)(5.0 + this.random.NextDouble());
                 gatePosition.y = 0f;
-                GameObject gate = (GameObject)UnityEngine.Object.Instantiate(this.ruin01_temleGate, gatePosition, Helper.decoRotation(block.direction));
+                GameObject gate = UnityEngine.Object.Instantiate(this.ruin01_temleGate, gatePosition, Helper.decoRotation(block.direction));
                 gate.transform.localScale = Vector3.one * 1.5f;
                 block.decos.Add(gate);
             }
@@ -713,16 +713,16 @@ public class TempleMap: MonoBehaviour {
         {
             // By default scenery is pulled back by a tenth of the length. For a 15-unit block that
             // is 1.5 offsets.
-            Vector3 alongOffset = -Helper.directionToOffset(direction) * (float)block.length / 10f;
+            Vector3 alongOffset = -Helper.directionToOffset(direction) * block.length / 10f;
             // Right after a turn, scenery is pushed forward instead, so it lands along the new
             // heading. That is length/5 just after a turn and length/10 two blocks after.
             if (this.blocks.ContainsKey(block.index - 1) && Helper.isTurnBlock(this.blocks[block.index - 1].type))
             {
-                alongOffset = Helper.directionToOffset(direction) * (float)block.length / 5f;
+                alongOffset = Helper.directionToOffset(direction) * block.length / 5f;
             }
             else if (this.blocks.ContainsKey(block.index - 2) && Helper.isTurnBlock(this.blocks[block.index - 2].type))
             {
-                alongOffset = Helper.directionToOffset(direction) * (float)block.length / 10f;
+                alongOffset = Helper.directionToOffset(direction) * block.length / 10f;
             }
             if (this.random.NextDouble() < 0.8)
             {
@@ -771,7 +771,7 @@ public class TempleMap: MonoBehaviour {
     private void randomDecoration(Block block, Vector3 position)
     {
         position.y = -5f;
-        GameObject deco = (GameObject)UnityEngine.Object.Instantiate(this.allDecos[this.random.Next(0, this.allDecos.Length)], position, Helper.decoRotation(block.direction));
+        GameObject deco = UnityEngine.Object.Instantiate(this.allDecos[this.random.Next(0, this.allDecos.Length)], position, Helper.decoRotation(block.direction));
         deco.transform.localScale = Vector3.one * (float)(1.0 + this.random.NextDouble());
         block.decos.Add(deco);
     }
@@ -941,7 +941,7 @@ public class TempleMap: MonoBehaviour {
         {
             block = new Block(BlockMaterial.temple, BlockType.stoneFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
-            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_templeBlock, this.currentPosition, Helper.directionToRotate(direction));
+            GameObject trap = UnityEngine.Object.Instantiate(this.trap_templeBlock, this.currentPosition, Helper.directionToRotate(direction));
             block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
@@ -952,7 +952,7 @@ public class TempleMap: MonoBehaviour {
             // The half trap shifts half an offset toward its side and, on the left, faces
             // backwards to mirror the right one.
             Vector3 halfOffset = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f;
-            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+            GameObject trap = UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
             block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
@@ -961,7 +961,7 @@ public class TempleMap: MonoBehaviour {
             block = new Block(BlockMaterial.temple, BlockType.rightWoodFoot, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             Vector3 halfOffset = Helper.directionToOffset(Helper.turnRight(direction)) / 2f;
-            GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(direction));
+            GameObject trap = UnityEngine.Object.Instantiate(this.trap_woodFootHalf, this.currentPosition + halfOffset, Helper.directionToRotate(direction));
             block.cells.Add(trap);
             this.createCell(block, this.road_temple, this.currentPosition, direction);
         }
@@ -973,12 +973,12 @@ public class TempleMap: MonoBehaviour {
             Vector3 footOffset = Helper.directionToOffset(direction) / 5f;
             if (this.random.NextDouble() < 0.5)
             {
-                GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition + footOffset, Helper.directionToRotate(direction));
+                GameObject trap = UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition + footOffset, Helper.directionToRotate(direction));
                 block.cells.Add(trap);
             }
             else
             {
-                GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition - footOffset / 1.2f, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+                GameObject trap = UnityEngine.Object.Instantiate(this.trap_woodFoot, this.currentPosition - footOffset / 1.2f, Helper.directionToRotate(Helper.oppositeDirection(direction)));
                 block.cells.Add(trap);
             }
             this.createCell(block, this.road_temple, this.currentPosition, direction);
@@ -990,7 +990,7 @@ public class TempleMap: MonoBehaviour {
     {
         Block block = new Block(BlockMaterial.temple, BlockType.head, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
-        GameObject trap = (GameObject)UnityEngine.Object.Instantiate(this.trap_woodHead, this.currentPosition, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+        GameObject trap = UnityEngine.Object.Instantiate(this.trap_woodHead, this.currentPosition, Helper.directionToRotate(Helper.oppositeDirection(direction)));
         block.cells.Add(trap);
         this.createCell(block, this.road_temple, this.currentPosition, direction);
         return block;
@@ -1002,7 +1002,7 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         // The cutter is sunk half a unit and spun by CutterRotate. It uses the matching cutter
         // road piece.
-        GameObject cutter = (GameObject)UnityEngine.Object.Instantiate(this.trap_cutterV, this.currentPosition + new Vector3 (0f, -0.5f, 0f), Helper.directionToRotate(direction));
+        GameObject cutter = UnityEngine.Object.Instantiate(this.trap_cutterV, this.currentPosition + new Vector3 (0f, -0.5f, 0f), Helper.directionToRotate(direction));
         cutter.AddComponent<CutterRotate>();
         block.cells.Add(cutter);
         this.createCell(block, this.road_templeCutter, this.currentPosition, direction);
@@ -1041,7 +1041,7 @@ public class TempleMap: MonoBehaviour {
             this.currentType = BlockType.T;
             // The T cell is instantiated directly instead of through createCell, so the cursor is
             // not advanced; the length is added by hand below.
-            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_templeT, this.currentPosition, Helper.directionToRotate(direction));
+            GameObject tCell = UnityEngine.Object.Instantiate(this.road_templeT, this.currentPosition, Helper.directionToRotate(direction));
             block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
@@ -1123,7 +1123,7 @@ public class TempleMap: MonoBehaviour {
             // The pile goes on the outer side of the turn, lowered 1 unit plus stoneWoodY to sit
             // below the wood deck.
             Vector3 pileOffset = Helper.directionToOffset(Helper.turnRight(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
-            GameObject pile = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
+            GameObject pile = UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
             block.cells.Add(pile);
             this.createCell(block, this.road_woodTurnT, this.currentPosition, direction);
         }
@@ -1133,7 +1133,7 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.right;
             Vector3 pileOffset = Helper.directionToOffset(Helper.turnLeft(direction)) / 2f + new Vector3(0f, -2f, 0f) / 2f + Vector3.up * TempleMap.stoneWoodY;
-            GameObject pile = (GameObject)UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
+            GameObject pile = UnityEngine.Object.Instantiate(this.woodPile, this.currentPosition + pileOffset, Helper.directionToRotate(direction));
             block.cells.Add(pile);
             this.createCell(block, this.road_woodTurnT, this.currentPosition, direction);
         }
@@ -1145,7 +1145,7 @@ public class TempleMap: MonoBehaviour {
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.T;
             // The T piece is placed directly, so it needs the wood height offset added by hand.
-            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_woodTurnT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
+            GameObject tCell = UnityEngine.Object.Instantiate(this.road_woodTurnT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
             block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
@@ -1204,7 +1204,7 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         this.createCellOpposite(block, this.road_wood, this.currentPosition, direction);
         // The box has a fixed 60-degree yaw whatever the heading, and sits 3.2 below the cursor.
-        GameObject box = (GameObject)UnityEngine.Object.Instantiate(this.trap_box, this.currentPosition - Vector3.up * 3.2f, Quaternion.Euler(0f, 60f, 0f));
+        GameObject box = UnityEngine.Object.Instantiate(this.trap_box, this.currentPosition - Vector3.up * 3.2f, Quaternion.Euler(0f, 60f, 0f));
         box.transform.localScale = Vector3.one * 2.5f;
         block.cells.Add(box);
         this.createCell(block, this.road_wood, this.currentPosition, direction);
@@ -1275,7 +1275,7 @@ public class TempleMap: MonoBehaviour {
         this.blocks.Add(block.index, block);
         this.createCellOpposite(block, this.road_stone, this.currentPosition, direction);
         // The archway is sunk 6 units and scaled 4.5 so it spans the lowered stone road.
-        GameObject archway = (GameObject)UnityEngine.Object.Instantiate(this.trap_archway, this.currentPosition - Vector3.up * 6f, Helper.directionToRotate(block.direction));
+        GameObject archway = UnityEngine.Object.Instantiate(this.trap_archway, this.currentPosition - Vector3.up * 6f, Helper.directionToRotate(block.direction));
         archway.transform.localScale = new Vector3(4.5f, 4.5f, 4.5f);
         block.cells.Add(archway);
         this.createCell(block, this.road_stone, this.currentPosition, direction);
@@ -1360,7 +1360,7 @@ public class TempleMap: MonoBehaviour {
             block = new Block(BlockMaterial.stoneBridge, BlockType.T, direction, position, this.totalLength);
             this.blocks.Add(block.index, block);
             this.currentType = BlockType.T;
-            GameObject tCell = (GameObject)UnityEngine.Object.Instantiate(this.road_bridgeT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
+            GameObject tCell = UnityEngine.Object.Instantiate(this.road_bridgeT, this.currentPosition + Vector3.up * TempleMap.stoneWoodY, Helper.directionToRotate(direction));
             block.cells.Add(tCell);
             this.createDecoration(block);
             this.totalLength += 5;
@@ -1495,11 +1495,11 @@ public class TempleMap: MonoBehaviour {
             GameObject cell;
             if (rotate == 180)
             {
-                cell = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
+                cell = UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(Helper.oppositeDirection(direction)));
             }
             else
             {
-                cell = (GameObject)UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(direction));
+                cell = UnityEngine.Object.Instantiate(model, this.currentPosition + heightOffset, Helper.directionToRotate(direction));
             }
             b.cells.Add(cell);
         }

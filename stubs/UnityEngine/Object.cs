@@ -11,8 +11,8 @@ namespace UnityEngine {
         /// <summary>
         /// Copies a prefab, its tag, active state, scale and components, into the scene.
         /// </summary>
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            GameObject source = (GameObject)original;
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
+            GameObject source = (GameObject)(Object)original;
             GameObject copy = new GameObject(source.name);
             copy.tag = source.tag;
             copy.SetActive(source.activeSelf);
@@ -22,7 +22,7 @@ namespace UnityEngine {
             copy.transform.position = position;
             copy.transform.rotation = rotation;
             copy.transform.localScale = source.transform.localScale;
-            return copy;
+            return (T)(Object)copy;
         }
 
         public static void Destroy(Object obj) {
