@@ -550,7 +550,7 @@ public class TempleMap: MonoBehaviour {
         {
             // NextDouble returns a value below 1.0, so this always passes and every stone or
             // bridge road block given here gets coins.
-            if (type == BlockType.road && this.random.NextDouble() < 1.2999999523162842)
+            if (type == BlockType.road && this.random.NextDouble() < 1.3f)
             {
                 placeCoins = true;
             }
@@ -558,10 +558,10 @@ public class TempleMap: MonoBehaviour {
         if (material == BlockMaterial.temple || material == BlockMaterial.wood)
         {
             // 40% of temple and wood roads get coins, and 60% of those shift the row to one side.
-            if (type == BlockType.road && this.random.NextDouble() < 0.4000000059604645)
+            if (type == BlockType.road && this.random.NextDouble() < 0.4f)
             {
                 placeCoins = true;
-                if (this.random.NextDouble() > 0.4000000059604645)
+                if (this.random.NextDouble() > 0.4f)
                 {
                     sideOffset = Helper.directionToTilt(direction);
                     if (this.random.NextDouble() < 0.5)
