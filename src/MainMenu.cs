@@ -9,18 +9,18 @@ using UnityEngine.UI;
 public class MainMenu : MonoBehaviour
 {
     // local c# vars
-    private Vector3 start1;
-    private Vector3 end1;
+    private Vector3 flightStart;
+    private Vector3 flightEnd;
     private float speed;
     private float distance;
     private float startTime;
     private bool stageMove;
     private bool stageRotate;
     private Vector3 rotateCenter;
-    private float yAngel;
+    private float yAngle;
     private float rotateStep;
-    private readonly float yAngelMin = 140f;
-    private readonly float yAngelMax = 220f;
+    private readonly float yAngleMin = 140f;
+    private readonly float yAngleMax = 220f;
     private readonly float rotateStepInit = 0.2f;
     private GameObject[] monsters;
     private SoundController soundController;
@@ -106,17 +106,17 @@ public class MainMenu : MonoBehaviour
             runnerAnimators[i] = runners[i].GetComponent<Animator>();
         }
 
-        start1 = transform.position;
-        end1 = new Vector3(0, 4, -2);
+        flightStart = transform.position;
+        flightEnd = new Vector3(0, 4, -2);
         speed = 3.0f;
         // Distance and startTime turn the flight into a fixed speed: with speed 3, a 6-unit flight
         // lasts 2 seconds.
-        distance = Vector3.Distance(start1, end1);
+        distance = Vector3.Distance(flightStart, flightEnd);
         startTime = Time.time;
         stageMove = true;
         stageRotate = false;
         rotateCenter = new Vector3(0, 0, -15);
-        yAngel = 180f;
+        yAngle = 180f;
         rotateStep = rotateStepInit;
 
         // The tag search runs once, so monsters spawned later are never animated or made to howl.
@@ -145,12 +145,12 @@ public class MainMenu : MonoBehaviour
         {
             float currentLocation = (Time.time - startTime) * speed;
             // t grows without bound, but Lerp clamps it to 1, so the position settles exactly on
-            // end1 and the 0.01 check below ends the stage.
+            // flightEnd and the 0.01 check below ends the stage.
             float t = currentLocation / distance;
-            transform.position = Vector3.Lerp(start1, end1, t);
+            transform.position = Vector3.Lerp(flightStart, flightEnd, t);
             Camera.main.transform.LookAt(rotateCenter);
 
-            if (Vector3.Distance(transform.position, end1) < 0.01)
+            if (Vector3.Distance(transform.position, flightEnd) < 0.01)
             {
                 stageMove = false;
                 stageRotate = true;
@@ -161,20 +161,20 @@ public class MainMenu : MonoBehaviour
 
         if (stageRotate)
         {
-            // yAngel only tracks the swing; the camera turns a third of rotateStep per frame. The
+            // yAngle only tracks the swing; the camera turns a third of rotateStep per frame. The
             // sweep reverses at 140 and 220, so it stays within about ±13 degrees of the start
             // direction.
-            yAngel += rotateStep;
+            yAngle += rotateStep;
             Camera.main.transform.RotateAround(rotateCenter, Vector3.up, rotateStep / 3f);
             Camera.main.transform.LookAt(rotateCenter);
 
             // The angle can overshoot a bound by one step before the direction flips, because the
             // check comes after the increment.
-            if (yAngel > yAngelMax)
+            if (yAngle > yAngleMax)
             {
                 rotateStep = -rotateStepInit;
             }
-            if (yAngel < yAngelMin)
+            if (yAngle < yAngleMin)
             {
                 rotateStep = rotateStepInit;
             }

@@ -108,9 +108,9 @@ public class RunnerController : MonoBehaviour
 
     private void initRunner()
     {
-		GameObject runnerPrefab = Instantiate(runners[MainMenu.globalRunnerIndex], Vector3.forward * -26f, Quaternion.Euler(Vector3.zero));
-		runnerPrefab.transform.parent = runner.transform;
-        runnerAnimator = runnerPrefab.GetComponent<Animator>();
+		GameObject runnerModel = Instantiate(runners[MainMenu.globalRunnerIndex], Vector3.forward * -26f, Quaternion.Euler(Vector3.zero));
+		runnerModel.transform.parent = runner.transform;
+        runnerAnimator = runnerModel.GetComponent<Animator>();
         runnerAnimator.speed = 2f;
 
         monsterAnimator = monster.GetComponent<Animator>();

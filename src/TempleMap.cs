@@ -450,14 +450,14 @@ public class TempleMap: MonoBehaviour {
             this.createDecoration(block);
             this.powerupController.generate(block);
             this.straightLength += block.length;
-            block = this.generateStoneSubRaod();
+            block = this.generateStoneSubRoad();
             // The end block's length counts four times here and once more below. A 10-unit end
             // block adds 50 to materialLength.
             this.materialLength += block.length * 4;
         }
         else if (this.currentType == BlockType.left || this.currentType == BlockType.right || this.currentType == BlockType.T)
         {
-            block = this.generateStoneBridgeTrun(this.currentPosition, this.currentDirection);
+            block = this.generateStoneBridgeTurn(this.currentPosition, this.currentDirection);
             this.straightLength = 0;
             this.createDecoration(block);
         }
@@ -1269,7 +1269,7 @@ public class TempleMap: MonoBehaviour {
         return block;
     }
 
-    private Block generateStoneArchawy(Vector3 position, BlockDirection direction)
+    private Block generateStoneArchway(Vector3 position, BlockDirection direction)
     {
         Block block = new Block(BlockMaterial.stone, BlockType.stoneArchway, direction, position, this.totalLength);
         this.blocks.Add(block.index, block);
@@ -1287,7 +1287,7 @@ public class TempleMap: MonoBehaviour {
     /// Start ramp, then 0 to 2 pairs of gap-or-archway plus road, then end ramp. Only the end block
     /// is returned.
     /// </summary>
-    private Block generateStoneSubRaod()
+    private Block generateStoneSubRoad()
     {
         this.generateStoneRoadStart(this.currentPosition, this.currentDirection);
         int pairs = this.random.Next(0, 3);
@@ -1299,7 +1299,7 @@ public class TempleMap: MonoBehaviour {
             }
             else
             {
-                this.generateStoneArchawy(this.currentPosition, this.currentDirection);
+                this.generateStoneArchway(this.currentPosition, this.currentDirection);
             }
             Block block = this.generateStoneRoad(this.currentPosition, this.currentDirection);
             this.createCoins(block);
@@ -1336,7 +1336,7 @@ public class TempleMap: MonoBehaviour {
         return block;
     }
 
-    private Block generateStoneBridgeTrun(Vector3 position, BlockDirection direction)
+    private Block generateStoneBridgeTurn(Vector3 position, BlockDirection direction)
     {
         Block block;
         double r = this.random.NextDouble();
