@@ -28,7 +28,7 @@ public class CoinController : MonoBehaviour {
         coinPosition = new Vector2(30, Camera.main.pixelHeight - 20);
 
         soundController = Camera.main.gameObject.GetComponent<SoundController>();
-        runner = GameObject.FindGameObjectWithTag("runner");
+        runner = GameObject.FindGameObjectWithTag(Constants.Runner_tag);
         runnerController = runner.GetComponent<RunnerController>();
         powerupController = runner.GetComponent<PowerupController>();
         // Gives neighbouring coins staggered start angles in 30 degree steps that repeat every 12

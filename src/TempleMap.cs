@@ -165,7 +165,7 @@ public class TempleMap: MonoBehaviour {
 
     private void initTempleMap()
     {
-        GameObject runner = GameObject.FindGameObjectWithTag("runner");
+        GameObject runner = GameObject.FindGameObjectWithTag(Constants.Runner_tag);
         this.runnerController = runner.GetComponent<RunnerController>();
         this.powerupController = runner.GetComponent<PowerupController>();
         this.totalLength = 0;
