@@ -443,7 +443,6 @@ public class MainMenu : MonoBehaviour
     // data storage APIs
     public static void saveStats(int distance, int coin)
     {
-        int totalCoin = PlayerPrefs.GetInt(Constants.Key_coinCount, 0);
         int longestRun = PlayerPrefs.GetInt(Constants.Key_statsLongestRun, 0);
         int mostCoins = PlayerPrefs.GetInt(Constants.Key_statsMostCoins, 0);
         int totalDistance = PlayerPrefs.GetInt(Constants.Key_statsTotalDistance, 0);

@@ -805,9 +805,9 @@ public class RunnerController : MonoBehaviour
                 float edgeDangerLength = 3.4f;
                 float sideFallAllowDistance = 0.5f;
 
-                Vector3 v1 = Helper.vector3Rotate(runnerBlock.origin, runnerDirection);
-                Vector3 v2 = Helper.vector3Rotate(runner.transform.position, runnerDirection);
-                float deltaX = (v2 - v1).x;
+                Vector3 rotatedOrigin = Helper.vector3Rotate(runnerBlock.origin, runnerDirection);
+                Vector3 rotatedPosition = Helper.vector3Rotate(runner.transform.position, runnerDirection);
+                float deltaX = (rotatedPosition - rotatedOrigin).x;
 
                 if (runnerMapLength > runnerBlock.startLength + edgeDangerLength 
                     && runnerMapLength < runnerBlock.startLength + runnerBlock.length - edgeDangerLength)
@@ -846,9 +846,9 @@ public class RunnerController : MonoBehaviour
                 float footDistance = 2.2f;
                 float footAllowOffset = 0.5f;
 
-                Vector3 v1 = Helper.vector3Rotate(runnerBlock.origin, runnerDirection);
-                Vector3 v2 = Helper.vector3Rotate(runner.transform.position, runnerDirection);
-                float deltaX = (v2 - v1).x;
+                Vector3 rotatedOrigin = Helper.vector3Rotate(runnerBlock.origin, runnerDirection);
+                Vector3 rotatedPosition = Helper.vector3Rotate(runner.transform.position, runnerDirection);
+                float deltaX = (rotatedPosition - rotatedOrigin).x;
 
                 if (runnerMapLength > runnerBlock.startLength + footDistance 
                     && runnerMapLength < runnerBlock.startLength + runnerBlock.length - footDistance)
