@@ -508,11 +508,11 @@ public class TempleMap: MonoBehaviour {
             {
                 // Swap the left branch into blocks and keep the right branch in blocksLeft, under
                 // the same indices. destroyBlocks then clears both copies later.
-                Block value = this.blocks[i];
+                Block rightBlock = this.blocks[i];
                 this.blocks.Remove(i);
                 this.blocks.Add(i, this.blocksLeft[i]);
                 this.blocksLeft.Remove(i);
-                this.blocksLeft.Add(i, value);
+                this.blocksLeft.Add(i, rightBlock);
             }
         }
         else
